@@ -1,0 +1,18 @@
+namespace TORNETIA
+{
+    /// <summary>
+    /// OBSOLETE
+    /// </summary>
+    class BitImageCommand
+    {
+        /// <summary>
+        /// Holds no state and performs no work; the constructor is empty.
+        /// </summary>
+        public BitImageCommand()
+        {
+
+        }
+
+
+    }
+}
