@@ -54,3 +54,56 @@ namespace TORNETIA.SearchPrinter
         public String PACKETEND = "";
     };
 }
+
+namespace TORNETIA.SearchPrinter
+{
+    /// <summary>
+    /// IF1_ET01 board: searched, read and set by its MAC address. Its replies carry the
+    /// IF1_ET01_Info2 keys and end with PACKETEND.
+    /// </summary>
+    internal class IF1_ET01 : IF1_Board<IF1_ET01_Info>
+    {
+        private const int ET01_PORT_NUMBER = 9300;
+
+        public IF1_ET01() : base(ET01_PORT_NUMBER)
+        {
+        }
+
+        protected override string getSearchRequest(string localIP)
+        {
+            return makeBody("CMD", "SEARCH");
+        }
+
+        protected override IF1_ET01_Info getInfo(System.Collections.Generic.Dictionary<string, string> reply, string ipAddress, string localIPAddress)
+        {
+            if (!reply.ContainsKey("PACKETEND"))
+            {
+                return null;
+            }
+            IF1_ET01_Info2 info2 = fill(new IF1_ET01_Info2(), reply);
+            IF1_ET01_Info info = new IF1_ET01_Info();
+            info.IPAddress = ipAddress;
+            info.MACAddress = info2.MAC;
+            info.DeviceName = info2.DEV;
+            info.Version = info2.VER;
+            info.ConfiguredIPAddress = info2.IP;
+            info.HostName = info2.HOST_NAME;
+            info.SerialNumber = info2.SERIAL_NUM;
+            info.LocalIPAddress = localIPAddress;
+            return info;
+        }
+
+        public IF1_ET01_Info2 getInfo2(string localIP, string macAddress, string uniqueName, out int status)
+        {
+            return fill(new IF1_ET01_Info2(), request(localIP, makeBody("CMD", "GETINFO", "MAC", macAddress, "SERIAL_NUM", uniqueName), "MAC", macAddress, out status));
+        }
+
+        public int setIPSettings(string localIP, string macAddress, string ipAddress, string ipMask, string ipGate, bool dhcp)
+        {
+            int status;
+            request(localIP, makeBody("CMD", "SETIP", "MAC", macAddress, "DHCP", dhcp ? "1" : "0",
+                "IP", ipAddress, "SUBNET_MASK", ipMask, "GATEWAY", ipGate), "MAC", macAddress, out status);
+            return status;
+        }
+    }
+}

@@ -835,3 +835,22 @@ namespace TORNETIA.SearchPrinter
         }
     }
 }
+
+namespace TORNETIA.SearchPrinter
+{
+    /// <summary>
+    /// Every field starts as an empty string, so an unfilled value reads as "" rather than null.
+    /// </summary>
+    internal class IF1_ES01_Info
+    {
+        public String IPAddress = "";
+        public String MACAddress = "";
+        public String DeviceName = "";
+        public String Name = "";
+        public String Mode = "";
+        public String Version = "";
+        public String NetType = "";
+        public String Product = "";
+        public String LocalIPAddress = "";
+    }
+}
