@@ -10,8 +10,9 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 export TORNETIA_SPOOLER=${TORNETIA_SPOOLER:-$here/spooler.ini} MONO_IOMAP=all
 if [ -z "${TORNETIA_NETNS:-}" ]; then
-  dotnet build "$here/StandInPrinter" -nologo -v q >/dev/null
+  dotnet build "$here/StandInPrinter" -nologo -v q
   pgrep -x cupsd >/dev/null || cupsd
+  until lpstat -r 2>/dev/null | grep -q "is running"; do sleep 0.2; done
   for printer in $(sed -n '/^\[Printers\]/,/^\[/s/^\([^;=[]*\)=.*/\1/p' "$TORNETIA_SPOOLER"); do
     lpadmin -p "$printer" -E -v socket://127.0.0.1:9100 2>/dev/null
   done
@@ -28,6 +29,7 @@ ip route add 224.0.0.0/4 dev veth0
 mono "$here/StandInPrinter/bin/Debug/net48/StandInPrinter.exe" --model 32 --es01 10.77.0.11,IC123456 \
   --et01 10.77.0.12,00:11:22:33:44:55,ET0001 --wf01 10.77.0.13,00:11:22:33:44:66,WF0001,admin,secret &
 printer=$!
+export STANDIN_PRINTER_PID=$printer
 trap 'kill $printer' EXIT
 until (exec 3<>/dev/tcp/127.0.0.1/9100) 2>/dev/null; do sleep 0.2; done
 "$@"

@@ -15,12 +15,17 @@ namespace TORNETIA.Tests
 {
     /// <summary>
     /// Answers the modal dialogs that the code under test opens, so no test waits on one: a
-    /// WinForms timer of the test's thread ticks inside the dialog's own message loop.
+    /// WinForms timer of the test's thread ticks inside the dialog's own message loop. Message
+    /// boxes are noted and closed; any other dialog is handed to answer, from the message loop
+    /// so that a message box it raises can be closed in turn.
     /// </summary>
     sealed class Dialogs : IDisposable
     {
+        private static readonly FieldInfo MessageText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+            .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
         private readonly Timer m_timer = new Timer();
-        /// <summary>Caption and text of each dialog answered.</summary>
+        private bool m_answering;
+        /// <summary>Caption and text of each message box.</summary>
         public readonly List<string> Seen = new List<string>();
 
         public Dialogs(Action<Form> answer = null)
@@ -28,11 +33,18 @@ namespace TORNETIA.Tests
             m_timer.Interval = 50;
             m_timer.Tick += (sender, e) =>
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                List<Form> open = Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList();
+                List<Form> boxes = open.Where(MessageText.DeclaringType.IsInstanceOfType).ToList();
+                foreach (Form box in boxes)
                 {
-                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    Seen.Add(form.Text + ": " + text?.GetValue(form));
-                    (answer ?? (f => f.Close()))(form);
+                    Seen.Add(box.Text + ": " + MessageText.GetValue(box));
+                    box.Close();
+                }
+                Form dialog = open.LastOrDefault(f => !boxes.Contains(f));
+                if (boxes.Count == 0 && dialog != null && answer != null && !m_answering)
+                {
+                    m_answering = true;
+                    dialog.BeginInvoke((Action)(() => { answer(dialog); m_answering = false; }));
                 }
             };
             m_timer.Start();
@@ -41,6 +53,8 @@ namespace TORNETIA.Tests
         /// <summary>Types path into a file dialog and presses its Open or Save button.</summary>
         public static void ChooseFile(Form dialog, string path)
         {
+            // Mono's file dialog falls back on the desktop folder and refuses to go on without it.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             List<Control> controls = All(dialog).ToList();
             controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
             controls.OfType<Button>().First(b => b.Text.Contains("Save") || b.Text.Contains("Open")).PerformClick();
@@ -81,6 +95,47 @@ namespace TORNETIA.Tests
         public void Dispose()
         {
             m_listener.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The Printer folder beside the program, which XSupportPrinter reads. Under the test host the
+    /// program is the SDK's testhost, so this fills that folder with the definitions built beside
+    /// the tests (and those a test writes), and takes them away again.
+    /// </summary>
+    sealed class PrinterFolder : IDisposable
+    {
+        public static readonly string Folder = Path.Combine(Application.StartupPath, "Printer");
+        private static readonly string Built = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Printer");
+        private readonly bool m_created = !Directory.Exists(Folder);
+        private readonly List<string> m_written = new List<string>();
+
+        public PrinterFolder()
+        {
+            Directory.CreateDirectory(Folder);
+            if (Path.GetFullPath(Folder) != Path.GetFullPath(Built))
+            {
+                foreach (string file in Directory.GetFiles(Built, "*.xml"))
+                {
+                    Write(Path.GetFileName(file), File.ReadAllText(file));
+                }
+            }
+        }
+
+        public void Write(string name, string xml)
+        {
+            string path = Path.Combine(Folder, name);
+            File.WriteAllText(path, xml);
+            m_written.Add(path);
+        }
+
+        public void Dispose()
+        {
+            m_written.ForEach(File.Delete);
+            if (m_created)
+            {
+                Directory.Delete(Folder);
+            }
         }
     }
 
