@@ -143,7 +143,7 @@ namespace TORNETIA
                     dstValues[srcIdx2 + srcIdx + 2] = bVal;
                 }
 
-                for (int x = 0; x < bitmap.Width; x += bitmap.Width)
+                for (int x = 0; x < bitmap.Width; x += bitmap.Width - 1)
                 {
                     int srcIdx2 = x * 4;
                     float val = (srcValues[srcIdx2 + prevIdx] * center[0] + srcValues[srcIdx2 + srcIdx] * center[1] + srcValues[srcIdx2 + nextIdx] * center[2]);
@@ -161,7 +161,7 @@ namespace TORNETIA
                 }
             }
 
-            for (int y = 0; y < bitmap.Height; y += bitmap.Height)
+            for (int y = 0; y < bitmap.Height; y += bitmap.Height - 1)
             {
                 int srcIdx = y * srcBitmapData.Stride;
                 int prevIdx = srcIdx - srcBitmapData.Stride;
@@ -176,7 +176,7 @@ namespace TORNETIA
                         bufValues[x] = srcValues[val + prevIdx] * around[0] + srcValues[val + srcIdx] * around[1] + srcValues[val + srcIdx] * around[2];
                 }
 
-                if (y == 1 || y == bitmap.Height - 1)
+                if (y == 0 || y == bitmap.Height - 1)
                 {
                     for (int x = 1; x < bitmap.Width - 1; x++)
                     {

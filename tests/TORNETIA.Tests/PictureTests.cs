@@ -45,6 +45,9 @@ namespace TORNETIA.Tests
             Assert.Equal(new[] { 1.0, 0.5, 0.125, 0.0 }, new[] { black(0), black(16), black(32), black(48) });
             // The band edges get black outlines on their darker side.
             Assert.True(result.GetPixel(31, 8).GetBrightness() < 0.5f && result.GetPixel(47, 8).GetBrightness() < 0.5f);
+            // The first and last rows and the last column are hatched too: black and white only.
+            Assert.All(Enumerable.Range(1, 62).SelectMany(x => new[] { result.GetPixel(x, 0), result.GetPixel(x, 15) })
+                .Concat(Enumerable.Range(1, 14).Select(y => result.GetPixel(63, y))), c => Assert.True(c.R == 0 || c.R == 255, c.ToString()));
         }
 
         [Fact]
