@@ -189,9 +189,7 @@ namespace TORNETIA
         {
             MemoryStream stream = new MemoryStream();
             bitmap.Save(stream, ImageFormat.Bmp);
-            // GetBuffer returns the whole internal buffer, which can be longer than the written
-            // BMP data.
-            return stream.GetBuffer();
+            return stream.ToArray();
         }
 
         public static Bitmap MakeBitmap(int width, int height, PixelFormat pixelFormat, byte[] imageData)

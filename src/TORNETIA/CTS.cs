@@ -480,8 +480,7 @@ namespace TORNETIA
         }
 
         /// <summary>
-        /// True means exactly one status byte came back. The byte is not stored into status, which
-        /// always returns as 0.
+        /// True means exactly one status byte came back; status holds that byte (0 when none came).
         /// </summary>
         public bool GetRealtimeStatus(PrinterControl Comm, out byte status)
         {
@@ -495,6 +494,7 @@ namespace TORNETIA
             Comm.Read(1, out Buff, out Readed);
             if (Readed == 1)
             {
+                status = Buff[0];
                 return true;
             }
             else

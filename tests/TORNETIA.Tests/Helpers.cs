@@ -55,6 +55,13 @@ namespace TORNETIA.Tests
         {
             // Mono's file dialog falls back on the desktop folder and refuses to go on without it.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+            // Mono's file dialog makes thumbnails of the pictures it lists on a thread that waits on
+            // this one while holding a lock that closing the dialog takes: let it finish first.
+            for (int i = 0; i < 30; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
             List<Control> controls = All(dialog).ToList();
             controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
             controls.OfType<Button>().First(b => b.Text.Contains("Save") || b.Text.Contains("Open")).PerformClick();

@@ -73,9 +73,15 @@ namespace TORNETIA.Tests
 
                 work.File("CSJPOSLib.cfg", "[DumpSetting]\nDumpMode=1\nDumpPath=" + work.Path + "/dump\n");
                 printer = PrinterTests.Open("127.0.0.1");
-                Assert.Equal(0, printer.Write(status, status.Length));
+                // Back to back, so that several buffers fall in the same millisecond.
+                byte[][] sent = Enumerable.Range(0, 50).Select(i => new byte[] { 0x1B, 0x40, (byte)i }).ToArray();
+                foreach (byte[] buffer in sent)
+                {
+                    Assert.Equal(0, printer.Write(buffer, buffer.Length));
+                }
                 printer.Close();
-                Assert.Equal(status, File.ReadAllBytes(Directory.GetFiles(Path.Combine(work.Path, "dump"), "DumpData*.prn").Single()));
+                string[] files = Directory.GetFiles(Path.Combine(work.Path, "dump"), "DumpData*.prn").OrderBy(f => f, StringComparer.Ordinal).ToArray();
+                Assert.Equal(sent.SelectMany(b => b), files.SelectMany(File.ReadAllBytes));
             }
         }
     }

@@ -98,6 +98,7 @@ namespace TORNETIA.Tests
             Assert.Equal(new byte[] { 0x55, 0x7F }, Raw(mono).Take(2));
             byte[] bmp = BitImage.ConvertBitmapToByte(mono);
             Assert.Equal(new byte[] { (byte)'B', (byte)'M' }, bmp.Take(2));
+            Assert.Equal(BitConverter.ToInt32(bmp, 2), bmp.Length);
             Assert.Equal(1, BitConverter.ToInt16(bmp, 28));
         }
 

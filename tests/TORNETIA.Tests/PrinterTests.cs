@@ -69,6 +69,7 @@ namespace TORNETIA.Tests
             PrinterControl printer = Open(StandIn);
             byte status;
             Assert.True(m_cts.GetRealtimeStatus(printer, out status));
+            Assert.Equal(0x16, status);
             Assert.True(m_cts.WaitPrinterReady(printer));
             printer.Close();
         }

@@ -6,8 +6,9 @@ using System.Runtime.InteropServices;
 namespace RenroRia.ELNELORDump
 {
     /// <summary>
-    /// Writes each outgoing buffer to its own file under DumpPath, but only when DumpMode under
-    /// DumpSetting in CSJPOSLib.cfg is "1".
+    /// Writes each outgoing buffer to a file under DumpPath named by the millisecond it was dumped in
+    /// (buffers of the same millisecond follow one another in that file), but only when DumpMode
+    /// under DumpSetting in CSJPOSLib.cfg is "1".
     /// </summary>
     class ELNELORDump
     {
@@ -51,13 +52,13 @@ namespace RenroRia.ELNELORDump
             if (!DumpMode) return 0;
             if (data == null || data.Length == 0) return -1;
 
-            // The file name holds the time to the millisecond. Two dumps in the same millisecond
-            // share a name, and FileMode.Create keeps only the last one.
+            // The file name holds the time to the millisecond. A dump in the same millisecond as
+            // the one before it shares its name and is added to the end of that file.
             string fileName = string.Format(DumpFileName, DateTime.Now.ToString("yyyyMMdd_HHmmssfff"));
             string path = DumpPath + fileName;
             try
             {
-                using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
+                using (FileStream stream = new FileStream(path, FileMode.Append, FileAccess.Write))
                 {
                     if (data != null)
                         stream.Write(data, 0, data.Length);
