@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Threading;
 using TORNETIA.SearchPrinter;
 using Xunit;
 
@@ -63,6 +65,20 @@ namespace TORNETIA.Tests
             Assert.All(found, f => Assert.NotEqual(f.LocalIPAddress, f.IPAddress));
         }
 
+        /// <summary>True when the thread of /proc/PID/task/TID is stopped; false too when it just ended.</summary>
+        private static bool Stopped(string task)
+        {
+            try
+            {
+                string stat = File.ReadAllText(task + "/stat");
+                return stat[stat.LastIndexOf(')') + 2] == 'T';
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
         [Fact]
         public void SearchWithNoBoardOrAnIllegalTime()
         {
@@ -72,8 +88,14 @@ namespace TORNETIA.Tests
             Assert.Equal(SearchPrinter.SearchPrinter.CMP_E_ILLEGAL, status);
             search.searchESCPOSPrinter(31, out status);
             Assert.Equal(SearchPrinter.SearchPrinter.CMP_E_ILLEGAL, status);
-            // The stand-in stopped: no board answers.
-            Process.Start("kill", "-STOP " + Environment.GetEnvironmentVariable("STANDIN_PRINTER_PID")).WaitForExit();
+            // The stand-in stopped: no board answers. kill returns before all its threads have
+            // stopped, and one woken by the search could still answer, so wait for every one.
+            string pid = Environment.GetEnvironmentVariable("STANDIN_PRINTER_PID");
+            Process.Start("kill", "-STOP " + pid).WaitForExit();
+            while (!Directory.GetDirectories("/proc/" + pid + "/task").All(Stopped))
+            {
+                Thread.Sleep(10);
+            }
             try
             {
                 Assert.Empty(search.searchESCPOSPrinter(1, out status));
@@ -81,7 +103,7 @@ namespace TORNETIA.Tests
             }
             finally
             {
-                Process.Start("kill", "-CONT " + Environment.GetEnvironmentVariable("STANDIN_PRINTER_PID")).WaitForExit();
+                Process.Start("kill", "-CONT " + pid).WaitForExit();
             }
         }
 
