@@ -4,7 +4,8 @@
  *   kernel32.dll  GetPrivateProfileString reads real INI files, as Windows does.
  *   winspool.drv  EnumPortsA, OpenPrinter, GetPrinter, ClosePrinter answer from the spooler file
  *                 named by the TORNETIA_SPOOLER setting (environment): its [Ports] section holds
- *                 port=description, its [Printers] section printer=port.
+ *                 port=description, its [Printers] section printer=port. Only this machine's
+ *                 spooler is served: EnumPortsA fails for any other server name.
  * Strings are UTF-8, as Mono marshals them on Linux.
  */
 #include <ctype.h>
@@ -21,6 +22,7 @@
 #define ERROR_INVALID_LEVEL 124
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_INVALID_PRINTER_NAME 1801
+#define RPC_S_SERVER_UNAVAILABLE 1722
 
 typedef struct {
     char *pPortName;
@@ -124,8 +126,11 @@ int EnumPortsA(const char *name, int level, void *buf, int cb, int *needed, int 
     int i, need;
     PORT_INFO_2 *info = buf;
     char *next;
-    (void)name;
     *returned = 0;
+    if (name && *name) {
+        errno = RPC_S_SERVER_UNAVAILABLE;
+        return 0;
+    }
     if (level != 2) {
         errno = ERROR_INVALID_LEVEL;
         return 0;

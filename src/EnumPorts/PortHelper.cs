@@ -94,7 +94,8 @@ namespace EnumPorts
         }
         public static PORT_INFO_2 GetPortInfo2(string servername, string portname)
         {
-            foreach (PORT_INFO_2 pi2 in GetAvailablePorts(servername))
+            // A server whose ports cannot be listed gives null, which counts as no port.
+            foreach (PORT_INFO_2 pi2 in GetAvailablePorts(servername) ?? new PORT_INFO_2[0])
             {
                 if (pi2.pPortName == portname)
                 {

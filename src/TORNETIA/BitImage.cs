@@ -180,8 +180,8 @@ namespace TORNETIA
                 idx8 += data8bpp.Stride;
             }
 
-            // The bitmap built here is discarded; only the byte array is returned.
-            MakeBitmap(w, h, PixelFormat.Format1bppIndexed, buffer);
+            // The bitmap built here is released at once; only the byte array is returned.
+            MakeBitmap(w, h, PixelFormat.Format1bppIndexed, buffer).Dispose();
             return buffer;
         }
 
@@ -264,12 +264,20 @@ namespace TORNETIA
                 bitmap = BitImage.ConvertBitmap8bppToBitmap1bpp(bitmap);
             }
 
-            if (DialogResult.OK == sfd .ShowDialog())
+            // The dialog and the converted bitmap are released even when the save throws.
+            try
             {
-                string path = sfd .FileName;
-                bitmap.Save(path, ImageFormat.Bmp);
+                if (DialogResult.OK == sfd .ShowDialog())
+                {
+                    string path = sfd .FileName;
+                    bitmap.Save(path, ImageFormat.Bmp);
+                }
             }
-            sfd .Dispose();
+            finally
+            {
+                sfd .Dispose();
+                bitmap.Dispose();
+            }
         }
     }
 }

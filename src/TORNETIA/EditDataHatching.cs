@@ -49,11 +49,20 @@ namespace TORNETIA
             int startTime = Environment.TickCount;
 
             // The tiled tone bitmaps are cached and rebuilt only when the input size changes, so
-            // repeated calls on same-sized frames skip the tiling.
+            // repeated calls on same-sized frames skip the tiling. The old tiles and the fetched
+            // patterns are released.
             if (m_screentone1Bitmap == null || bitmap.Width != m_screentone1Bitmap.Width || bitmap.Height != m_screentone1Bitmap.Height)
             {
-                m_screentone1Bitmap = getTiledBitmap(Resources.screentone1, bitmap.Width, bitmap.Height);
-                m_screentone2Bitmap = getTiledBitmap(Resources.screentone2, bitmap.Width, bitmap.Height);
+                if (m_screentone1Bitmap != null)
+                {
+                    m_screentone1Bitmap.Dispose();
+                    m_screentone2Bitmap.Dispose();
+                }
+                using (Bitmap pattern1 = Resources.screentone1, pattern2 = Resources.screentone2)
+                {
+                    m_screentone1Bitmap = getTiledBitmap(pattern1, bitmap.Width, bitmap.Height);
+                    m_screentone2Bitmap = getTiledBitmap(pattern2, bitmap.Width, bitmap.Height);
+                }
             }
 
             // Every filter below reads srcBitmap and returns its own copy, so the caller's bitmap
@@ -74,6 +83,10 @@ namespace TORNETIA
             posBitmap2.MakeTransparent(Color.FromArgb(grayData2, grayData2, grayData2));
 
             Bitmap resultBitmap = OverlayBitmap5(binBitmap, posBitmap1, posBitmap2, m_screentone1Bitmap, m_screentone2Bitmap);
+            srcBitmap.Dispose();
+            binBitmap.Dispose();
+            posBitmap1.Dispose();
+            posBitmap2.Dispose();
 
             return resultBitmap;
         }

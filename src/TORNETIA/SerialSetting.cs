@@ -132,7 +132,11 @@ namespace TORNETIA
         private void OK_Click(object sender, EventArgs e)
         {
             PrnCtrl.PortName = cb_PortNo.SelectedItem.ToString();
-            PrnCtrl.ComInfo.BaudRate = BaudTable[cb_BaudRate.SelectedIndex];
+            // A stored rate that is not in the table selects no item, and is then kept.
+            if (cb_BaudRate.SelectedIndex >= 0)
+            {
+                PrnCtrl.ComInfo.BaudRate = BaudTable[cb_BaudRate.SelectedIndex];
+            }
             PrnCtrl.ComInfo.DataBits = (cb_DataBits.SelectedIndex == 0) ? 7 : 8;
 
             switch (cb_Parity.SelectedIndex)

@@ -140,9 +140,9 @@ namespace TORNETIA
                 //XML情報が重複したら、Xmlのバージョンが大きい方のみをXPrinterInfoListへ入れる
                 if (x.sPrinter == xprtInfo.sPrinter)
                 {
-                    // The version is compared as text by string.CompareTo. An equal or lower
-                    // version keeps the entry already listed.
-                    if (xprtInfo.sVersion.CompareTo(x.sVersion) > 0)
+                    // The version is compared in natural order, so 1.10 is above 1.9. An equal or
+                    // lower version keeps the entry already listed.
+                    if (XPrinterInfo.compare(xprtInfo.sVersion, x.sVersion) > 0)
                     {
                         // The break leaves the loop right after Remove, before the enumerator
                         // moves again.

@@ -20,6 +20,8 @@ namespace TORNETIA.Tests
             Assert.Equal(new[] { "COM1:", "COM2:", "LPT1:", "USB001" }, PortHelper.GetAvailablePorts().Select(p => p.pPortName));
             Assert.Equal("Virtual printer port for USB", PortHelper.GetPortInfo2("USB001").pDescription);
             Assert.Null(PortHelper.GetPortInfo2("COM9:").pPortName);
+            // A server whose ports cannot be listed knows no port either.
+            Assert.Null(PortHelper.GetPortInfo2("\\\\OTHER", "COM1:").pPortName);
             Assert.Equal(new[] { "Receipt_COM1" }, PortHelper.GetPrinterName("COM1:"));
             Assert.Empty(PortHelper.GetPrinterName("LPT1:"));
             Assert.Equal("USB001", PortHelper.GetPrinterInfo("Receipt_USB").pPortName);
@@ -76,6 +78,19 @@ namespace TORNETIA.Tests
             Assert.Equal(Parity.Odd, printer.ComInfo.Parity);
             Assert.Equal(new object[] { 19200, 7, StopBits.Two, Handshake.XOnXOff },
                 new object[] { printer.ComInfo.BaudRate, printer.ComInfo.DataBits, printer.ComInfo.StopBits, printer.ComInfo.Handshake });
+            // A stored rate that is not in the list shows no rate; OK keeps it and saves the rest.
+            printer.ComInfo.BaudRate = 14400;
+            using (SerialSetting dialog = new SerialSetting())
+            using (new Dialogs(form =>
+            {
+                Dialogs.All(form).OfType<ComboBox>().OrderBy(c => c.Top).ElementAt(2).SelectedIndex = 1;
+                Dialogs.All(form).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+            }))
+            {
+                dialog.PrnCtrl = printer;
+                Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+            }
+            Assert.Equal(new[] { 14400, 8 }, new[] { printer.ComInfo.BaudRate, printer.ComInfo.DataBits });
         }
     }
 }

@@ -65,6 +65,23 @@ namespace TORNETIA.Tests
             Assert.All(found, f => Assert.NotEqual(f.LocalIPAddress, f.IPAddress));
         }
 
+        [Fact]
+        public void Es01SearchesAgainOnTheSameInstance()
+        {
+            IF1_ES01 es01 = new IF1_ES01();
+            es01.setRecieveTotalTimeout(1);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(IF1_ES01.IF1_ES01_SUCCESS, es01.startPrinterCheck());
+                while (es01.isPrinterCheck())
+                {
+                    Thread.Sleep(100);
+                }
+                es01.endPrinterCheck();
+                Assert.Equal(new[] { Es01Mac }, es01.getInfoList().Select(f => f.MACAddress));
+            }
+        }
+
         /// <summary>True when the thread of /proc/PID/task/TID is stopped; false too when it just ended.</summary>
         private static bool Stopped(string task)
         {

@@ -52,8 +52,9 @@ namespace RenroRia.ELNELORDump
             if (!DumpMode) return 0;
             if (data == null || data.Length == 0) return -1;
 
-            // The file name holds the time to the millisecond. A dump in the same millisecond as
-            // the one before it shares its name and is added to the end of that file.
+            // The file name holds the time to the millisecond. A dump whose time reads the same as
+            // the one before it (the clock can step by about 15 ms) shares its name and is added
+            // to the end of that file.
             string fileName = string.Format(DumpFileName, DateTime.Now.ToString("yyyyMMdd_HHmmssfff"));
             string path = DumpPath + fileName;
             try

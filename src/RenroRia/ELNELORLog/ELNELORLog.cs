@@ -65,8 +65,6 @@ namespace RenroRia.ELNELORLog
         /// </summary>
         private long DeleteLogSize = (long)10 * 1024 * 1024;
 
-        private Mutex FileLock = null;
-
         private bool bOutNormal = false;
 
         private bool bOutDtail = false;
@@ -152,7 +150,7 @@ namespace RenroRia.ELNELORLog
             SetMode(mode, path);
             if (maxLogSize >= 0)
             {
-                DeleteLogSize = maxLogSize * 1024 * 1024;
+                DeleteLogSize = (long)maxLogSize * 1024 * 1024;
             }
         }
 
@@ -595,13 +593,15 @@ namespace RenroRia.ELNELORLog
             // make output file name
             string newFileName = string.Format(this.LogFileName, weekNo.ToString());
             string logFile = this.LogPath + newFileName;
+            // Each write opens its own handle and closes it, so threads do not share one.
+            Mutex fileLock = null;
             try
             {
                 // The mutex is named after the full path, so every process writing the same file
                 // waits on the same mutex. Backslashes are replaced because a mutex name may not
                 // contain them beyond a Global or Local prefix.
-                FileLock = new Mutex(false, logFile.Replace("\\", "_"));
-                FileLock.WaitOne();
+                fileLock = new Mutex(false, logFile.Replace("\\", "_"));
+                fileLock.WaitOne();
                 // no logfile new create
                 if (!System.IO.File.Exists(logFile))
                 {
@@ -649,9 +649,10 @@ namespace RenroRia.ELNELORLog
             {
                 try
                 {
-                    if (FileLock != null)
+                    if (fileLock != null)
                     {
-                        FileLock.ReleaseMutex();
+                        fileLock.ReleaseMutex();
+                        fileLock.Close();
                     }
                 }
                 catch

@@ -74,10 +74,10 @@ namespace TORNETIA.SearchPrinter{
                     case IFTYPE_WF01:{  // IF1_WF01
                         // ＭＡＣアドレスを取得する。
                         string macAddress = TORNETIA.SearchPrinter.IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
-                        // An empty MAC address ends the call with CMP_SUCCESS, so a printer whose
-                        // MAC cannot be resolved looks logged in.
+                        // An empty MAC address ends the call with CMP_E_ILLEGAL, as in
+                        // GetIpSettingsInfo, since no login can be sent.
                         if(macAddress.Length == 0){
-                            return rc;
+                            return CMP_E_ILLEGAL;
                         }
                         TORNETIA.SearchPrinter.IF1_WF01 s = new TORNETIA.SearchPrinter.IF1_WF01();
                         rc = s.Login(searchInfo.LocalIPAddress, macAddress, searchInfo.UniqueName, userName, password);
@@ -103,10 +103,10 @@ namespace TORNETIA.SearchPrinter{
                     case IFTYPE_WF01:{  // IF1_WF01
                         // ＭＡＣアドレスを取得する。
                         string macAddress = TORNETIA.SearchPrinter.IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
-                        // As in Login, an unresolved MAC address returns CMP_SUCCESS without a
+                        // As in Login, an unresolved MAC address returns CMP_E_ILLEGAL without a
                         // logout.
                         if(macAddress.Length == 0){
-                            return rc;
+                            return CMP_E_ILLEGAL;
                         }
                         TORNETIA.SearchPrinter.IF1_WF01 s = new TORNETIA.SearchPrinter.IF1_WF01();
                         rc = s.Logout(searchInfo.LocalIPAddress, macAddress, searchInfo.UniqueName);
@@ -332,8 +332,9 @@ namespace TORNETIA.SearchPrinter{
                         return rc;
                     }
 
-                    // Boards whose MAC begins with this prefix are refused when DHCP is asked for.
-                    if(macAddress.StartsWith("00:C0:EB:")){ // PUT100の場合は、DHCP設定を無効にする。
+                    // Boards whose MAC begins with this prefix, in either case, are refused when
+                    // DHCP is asked for.
+                    if(macAddress.StartsWith("00:C0:EB:", StringComparison.OrdinalIgnoreCase)){ // PUT100の場合は、DHCP設定を無効にする。
                         return rc;
                     }
                     ipSettingInfo.DHCPSupport = IpSettingsInfo.DHCP_ENABLE;
@@ -533,8 +534,8 @@ namespace TORNETIA.SearchPrinter{
                     return false;
                 }
                 byte[] ipBuff = System.Net.IPAddress.Parse(ipAddress).GetAddressBytes();
-                // First octets 0 and 234 to 255 are rejected outright.
-                if(ipBuff[0] < 1 || 233 < ipBuff[0]){   // 先頭の値が0000の場合、1111の場合、以下のメソッドが排除できない。
+                // First octets 0 and 224 (multicast) to 255 are rejected outright.
+                if(ipBuff[0] < 1 || 223 < ipBuff[0]){   // 先頭の値が0000の場合、1111の場合、以下のメソッドが排除できない。
                     return false;
                 }
                 long net =  (ip & mask);                // ネットワークアドレス
@@ -603,9 +604,9 @@ namespace TORNETIA.SearchPrinter{
                 }
 
                 int      timeoutDef = 2;
-                // Environment.TickCount wraps about every 24.9 days, so a deadline computed near
-                // the wrap can end the wait early or late.
-                long     timeoutEnd = Environment.TickCount + timeout * 1000;
+                // Environment.TickCount wraps about every 24.9 days; the elapsed time, a difference
+                // of two counts, stays right across the wrap.
+                int      timeoutStart = Environment.TickCount;
 
                 SearchPrinter devices = new SearchPrinter();
                 while(true){
@@ -623,7 +624,7 @@ namespace TORNETIA.SearchPrinter{
                             }
                         }
                     }
-                    if(timeoutEnd < Environment.TickCount){
+                    if(timeout * 1000 < Environment.TickCount - timeoutStart){
                         status = CMP_E_TIMEOUT;
                         break;
                     }

@@ -56,10 +56,9 @@ namespace TORNETIA.SearchPrinter{
                 System.Array.Copy(one , 0, m_searchPrinterAddress, 0, num);
                 m_searchPrinterInfo = new SearchPrinterInfo [num];
                 System.Array.Copy(info, 0, m_searchPrinterInfo, 0, num);
+                // Read inside the lock, so another thread's search cannot swap the array first.
+                return m_searchPrinterAddress;
             }
-            // Read outside the lock, so another thread's search can swap the array before it is
-            // returned.
-            return m_searchPrinterAddress;
         }
 
 

@@ -546,6 +546,9 @@ namespace TORNETIA.SearchPrinter
             tParam.requestPacketData = getRequestPacket();
 
             //= 受信スレッド =============================
+            // The last search's start time would time the new receive thread out before
+            // startRecieveTimer runs; zero keeps it waiting until then.
+            m_startTime = 0;
             m_bRequestReceieve = false;
             m_recvThred = new Thread(new ParameterizedThreadStart(RecvThread));
             m_recvThred.IsBackground = true;
@@ -563,8 +566,10 @@ namespace TORNETIA.SearchPrinter
             m_sendThred = new Thread(new ParameterizedThreadStart(SendThread));
             m_sendThred.IsBackground = true;
             m_sendThred.SetApartmentState(ApartmentState.STA);
-            // The flag is set before Start so the loop runs on its first check.
+            // The flag is set before Start so the loop runs on its first check. The last search's
+            // sent flag is cleared, so the wait below lasts until this thread has sent.
             m_bRequestSend = true;
+            m_bSendUDPPacket = false;
             m_sendThred.Start(tParam);
 
             //
