@@ -554,8 +554,9 @@ namespace TORNETIA.SearchPrinter
             m_recvThred.IsBackground = true;
             m_recvThred.SetApartmentState(ApartmentState.STA);
             m_bRequestReceieve = true;
-            // The receive thread starts first so m_bMoveReceieve is set before the send thread
-            // checks it; the 10 ms sleep gives it time to start.
+            // m_bMoveReceieve is set here, not only by the thread, so a receive thread that starts
+            // later than the 10 ms sleep below does not make the send thread give up.
+            m_bMoveReceieve = true;
             m_recvThred.Start(tParam);
 
             // 受信を送信より先に実行する(ローカルでの応答情報を取りこぼすため)
