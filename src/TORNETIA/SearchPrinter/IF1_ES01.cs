@@ -37,14 +37,9 @@ namespace TORNETIA.SearchPrinter
         /// </summary>
         private const int RETRY_INTERVAL_ES01 = 1200;			/* リトライ周期（ミリ秒）				*/
         private const int RECV_TIMEOUT_ES01 = 1500;				/* 受信タイムアウト（ミリ秒）				*/
-        /// <summary>
-        /// This value is also the seconds-to-milliseconds factor in isRecieveTimeUp, so changing it
-        /// changes the receive window.
-        /// </summary>
         private const int SEND_TIMEOUT_ES01 = 1000;			/* 送信タイムアウト（ミリ秒）				*/
         /// <summary>
-        /// Seconds; 10 becomes 10 × 1000 = 10000 ms in isRecieveTimeUp. The same constant is also
-        /// byte index 10 in both request packets and the 10 ms pause before the send thread starts.
+        /// Seconds; 10 becomes 10 × 1000 = 10000 ms in isRecieveTimeUp.
         /// </summary>
         private const int RECV_TOTAL_TIMEOUT_ES01 = 10;		/* 全体通信タイムアウト（秒）			*/
         private const int RECV_THREAD_TIMEOUT_ES01 = 2000;	/* スレッド 受信タイムアウト（ミリ秒）*/
@@ -207,8 +202,7 @@ namespace TORNETIA.SearchPrinter
             packet[7] = (byte)'n';                      		// Language
             packet[8] = 0;                              		// Character Code
             packet[9] = 0;                              		// Character Code
-            // The constant is 10, so this clears byte 10; the index moves if the constant changes.
-            packet[RECV_TOTAL_TIMEOUT_ES01] = 0;                              		// Character Code
+            packet[10] = 0;                              		// Character Code
             packet[11] = 0;                              		// Multi-PVLC
             packet[12] = 0;                              		// addr
             packet[13] = 0;                              		// addr
@@ -288,7 +282,6 @@ namespace TORNETIA.SearchPrinter
             byte[] urlBuffer = new byte[urlLength];
             Array.Copy(packet, SLPV1_RECV_HEADER_SIZE, urlBuffer, 0, urlLength);
             string url = Encoding.UTF8.GetString(urlBuffer);
-            urlBuffer = null;
 
             info.IPAddress = ipAddress;
             // DeviceName and Product are both read from x-seh-product.
@@ -342,7 +335,7 @@ namespace TORNETIA.SearchPrinter
                     {
                         if (udp != null)
                         {
-                            foreach (string remoteHost in getBroadcastAddress())
+                            foreach (string remoteHost in getMulticastAddress())
                             {
                                 DebugWriteLine("IF1_ES01 Send/udp.Send() remoteHost:" + remoteHost + ":"
                                         + sendPort.ToString());
@@ -496,7 +489,6 @@ namespace TORNETIA.SearchPrinter
         /// <summary>プリンタ情報取得</summary>
         public int startPrinterCheck()
         {
-            int tickCount = Environment.TickCount;
             int funcStatus = IF1_ES01_ERROR;
             // Clears the previous results before any new reply can arrive.
             m_IPAddressList.Clear();
@@ -560,7 +552,7 @@ namespace TORNETIA.SearchPrinter
             m_recvThred.Start(tParam);
 
             // 受信を送信より先に実行する(ローカルでの応答情報を取りこぼすため)
-            Thread.Sleep(RECV_TOTAL_TIMEOUT_ES01);
+            Thread.Sleep(10);
 
             //= 送信スレッド =============================
             m_bRequestSend = false;
@@ -676,14 +668,13 @@ namespace TORNETIA.SearchPrinter
         {
             // The timeout is in seconds times 1000: with 10, this is true once 10000 ms have
             // passed since startRecieveTimer. A start time of zero keeps it false.
-            return (m_startTime == 0) ? false : (Environment.TickCount >= (m_startTime + timeout * SEND_TIMEOUT_ES01));
+            return (m_startTime == 0) ? false : (Environment.TickCount >= (m_startTime + timeout * 1000));
         }
 
         /// <summary>送信先IPアドレス 取得</summary>
-        private static string[] getBroadcastAddress()
+        private static string[] getMulticastAddress()
         {
-            // This is a single IPv4 multicast group, not a broadcast address; both the search and
-            // setIPSettings send here.
+            // Both the search and setIPSettings send to this one IPv4 multicast group.
             return new string[] { "224.0.1.22" };
         }
 
@@ -700,8 +691,8 @@ namespace TORNETIA.SearchPrinter
                 {
                     string[] IPSubnet = (string[])n["IPSubnet"];
                     string[] IPAddress = (string[])n["IPAddress"];
-                    IPAddress IPSubnetBinary = System.Net.IPAddress.Parse(IPSubnet[0].ToString());
-                    IPAddress IPAddressBinary = System.Net.IPAddress.Parse(IPAddress[0].ToString());
+                    IPAddress IPSubnetBinary = System.Net.IPAddress.Parse(IPSubnet[0]);
+                    IPAddress IPAddressBinary = System.Net.IPAddress.Parse(IPAddress[0]);
                     byte[] SubnetBytes = IPSubnetBinary.GetAddressBytes();
                     byte[] AddressBytes = IPAddressBinary.GetAddressBytes();
                     if ((SubnetBytes.Length == 4) && (AddressBytes.Length == 4))
@@ -713,7 +704,7 @@ namespace TORNETIA.SearchPrinter
                 {
                     // An adapter whose address data cannot be read is skipped, and the others are
                     // still returned.
-                    DebugWriteLine("IF1_ES01 Send/getBroadcastAddress Exception:" + e.Message);
+                    DebugWriteLine("IF1_ES01 getLocalIPv4Address Exception:" + e.Message);
                 }
             }
             return (string[])ret.ToArray(typeof(string));
@@ -748,8 +739,7 @@ namespace TORNETIA.SearchPrinter
             packet[7] = (byte)'n';                      		// Language
             packet[8] = 0;                              		// Character Code
             packet[9] = 0;                              		// Character Code
-            // Clears byte 10, as in getRequestPacket.
-            packet[RECV_TOTAL_TIMEOUT_ES01] = 0;                              		// Character Code
+            packet[10] = 0;                              		// Character Code
             packet[11] = 0;                              		// Multi-PVLC
             packet[12] = 0;                              		// addr
             packet[13] = 0;                              		// addr
@@ -777,7 +767,7 @@ namespace TORNETIA.SearchPrinter
                 // ------------ 送信処理 ------------
                 byte[] buffer = makeSetIpAddressPacket(uniqueName, ipAddress, ipMask, ipGate);
 
-                foreach (string remoteHost in getBroadcastAddress())
+                foreach (string remoteHost in getMulticastAddress())
                 {
                     int sendByte = UDPClient.Send(buffer, buffer.Length, remoteHost, SLP_PORT_NUMBER);
                     if (buffer.Length == sendByte)
