@@ -97,106 +97,103 @@ namespace TORNETIA.SearchPrinter{
                 discoveryNumber = 0;
                 return rc;
             }
-            int exe2_rc = -1;
-            int exe3_rc = -1;
-
-            IF1_ET01     exe1 = new IF1_ET01();
-            IF1_WF01     exe2 = new IF1_WF01();
-            IF1_ES01     exe3 = new IF1_ES01();
+            IF1_ET01     et01 = new IF1_ET01();
+            IF1_WF01     wf01 = new IF1_WF01();
+            IF1_ES01     es01 = new IF1_ES01();
 
             // All three boards are searched at once over the same time span, so one search lasts
             // about searchTime, not three times that.
-            exe1.setRecieveTotalTimeout(searchTime);
-            exe2.setRecieveTotalTimeout(searchTime);
-            exe3.setRecieveTotalTimeout(searchTime);
+            et01.setRecieveTotalTimeout(searchTime);
+            wf01.setRecieveTotalTimeout(searchTime);
+            es01.setRecieveTotalTimeout(searchTime);
 
             // 探索をスタートします。	
-            int start1_rc = exe1.startPrinterCheck();
-            exe2_rc = exe2.startPrinterCheck();
-            exe3_rc = exe3.startPrinterCheck();
+            int start1_rc = et01.startPrinterCheck();
+            int start2_rc = wf01.startPrinterCheck();
+            int start3_rc = es01.startPrinterCheck();
 
             bool enable1 = false;
             bool enable2 = false;
             bool enable3 = false;
             // A board whose search does not start with 0 is not polled, but it is still ended and
             // its lists are still read.
-            if(start1_rc == 0) enable1 = true;
-            if(exe2_rc == 0) enable2 = true;
-            if( exe3_rc == 0) enable3 = true;
+            if(start1_rc == IF1_ET01.IF1_SUCCESS) enable1 = true;
+            if(start2_rc == IF1_WF01.IF1_SUCCESS) enable2 = true;
+            if(start3_rc == IF1_ES01.IF1_ES01_SUCCESS) enable3 = true;
 
             // 探索終了まで待機。
             while(enable1 || enable2 || enable3){
                 // Polls every 300 ms until every started search reports it is done.
                 Thread.Sleep(300);
-                if(enable1 && !exe1.isPrinterCheck()){
+                if(enable1 && !et01.isPrinterCheck()){
                     enable1 = false;
                 }
-                if(enable2 && !exe2.isPrinterCheck()){
+                if(enable2 && !wf01.isPrinterCheck()){
                     enable2 = false;
                 }
-                if(enable3 && !exe3.isPrinterCheck()){
+                if(enable3 && !es01.isPrinterCheck()){
                     enable3 = false;
                 }
             }
             // Searches are ended before the lists are read, so the lists hold complete results.
-            exe1.endPrinterCheck();
-            exe2.endPrinterCheck();
-            exe3.endPrinterCheck();
+            et01.endPrinterCheck();
+            wf01.endPrinterCheck();
+            es01.endPrinterCheck();
                 
             // 探索したデバイスの情報を受け取るための変数を準備。
-            int[] result1 = new int[1]{2000};
-            int[] result2 = new int[1]{2000};
-            int[] result3 = new int[1]{2000};
+            int result1;
+            int result2;
+            int result3;
             // IF1_ET01を探索
-            string[]   aaary1  = exe1.getIPAddressList(out result1[0]);
+            string[]   ipList1  = et01.getIPAddressList(out result1);
             // IF1_WF01を探索
-            string[]   aaary2  = exe2.getIPAddressList(out result2[0]);
+            string[]   ipList2  = wf01.getIPAddressList(out result2);
             // IF1_ES01を探索
-            string[]   aaary3  = exe3.getIPAddressList(out result3[0]);
+            string[]   ipList3  = es01.getIPAddressList(out result3);
 
             // IF1_ET01 と IF1_WF01と IF1_ES01を探索し統合
-            ipAddressList = new string[aaary1.Length + aaary2.Length + aaary3.Length];
+            ipAddressList = new string[ipList1.Length + ipList2.Length + ipList3.Length];
             // Results are joined in fixed order ET01, WF01, ES01, so an index means the same
             // printer in both joined arrays only when each board returns equal-length lists.
-            System.Array.Copy(aaary1, 0, ipAddressList, 0                    , aaary1.Length);
-            System.Array.Copy(aaary2, 0, ipAddressList, aaary1.Length        , aaary2.Length);
-            System.Array.Copy(aaary3, 0, ipAddressList, aaary1.Length+aaary2.Length, aaary3.Length);
+            System.Array.Copy(ipList1, 0, ipAddressList, 0                    , ipList1.Length);
+            System.Array.Copy(ipList2, 0, ipAddressList, ipList1.Length        , ipList2.Length);
+            System.Array.Copy(ipList3, 0, ipAddressList, ipList1.Length+ipList2.Length, ipList3.Length);
 
             // The count comes from the address lists, and callers copy that many entries out of
             // infoList too, so both lists must be at least this long.
-            discoveryNumber = aaary1.Length + aaary2.Length + aaary3.Length;
+            discoveryNumber = ipList1.Length + ipList2.Length + ipList3.Length;
 
 
             IF1_ET01_Info[] list1;
             IF1_WF01_Info[] list2;
             IF1_ES01_Info[] list3;
-            list1 = exe1.getInfoList();
-            list2 = exe2.getInfoList();
-            list3 = exe3.getInfoList();
-            SearchPrinterInfo[] aaaaarry1   = extractIF1_ET01Info(list1);
-            SearchPrinterInfo[] aaaaarry2   = extractIF1_WF01Info(list2);
-            SearchPrinterInfo[] aaaaarry3   = extractIF1_ES01Info(list3);
+            list1 = et01.getInfoList();
+            list2 = wf01.getInfoList();
+            list3 = es01.getInfoList();
+            SearchPrinterInfo[] searchInfo1   = extractIF1_ET01Info(list1);
+            SearchPrinterInfo[] searchInfo2   = extractIF1_WF01Info(list2);
+            SearchPrinterInfo[] searchInfo3   = extractIF1_ES01Info(list3);
 
             // IF1_ET01 と IF1_WF01と IF1_ES01を探索し統合
-            infoList = new SearchPrinterInfo[aaaaarry1.Length + aaaaarry2.Length + aaaaarry3.Length];
-            System.Array.Copy(aaaaarry1, 0, infoList, 0                    , aaaaarry1.Length);
-            System.Array.Copy(aaaaarry2, 0, infoList, aaaaarry1.Length        , aaaaarry2.Length);
-            System.Array.Copy(aaaaarry3, 0, infoList, aaaaarry1.Length+aaaaarry2.Length, aaaaarry3.Length);
+            infoList = new SearchPrinterInfo[searchInfo1.Length + searchInfo2.Length + searchInfo3.Length];
+            System.Array.Copy(searchInfo1, 0, infoList, 0                    , searchInfo1.Length);
+            System.Array.Copy(searchInfo2, 0, infoList, searchInfo1.Length        , searchInfo2.Length);
+            System.Array.Copy(searchInfo3, 0, infoList, searchInfo1.Length+searchInfo2.Length, searchInfo3.Length);
 
             // One board with results (0) makes the whole search a success; CMP_E_NO_LIST needs all
             // three to report 1500, and any other mix is a failure.
-            if(result2[0] == 0 || result3[0] == 0 || result1[0] == 0){
+            if(result2 == IF1_WF01.IF1_SUCCESS || result3 == IF1_ES01.IF1_ES01_SUCCESS || result1 == IF1_ET01.IF1_SUCCESS){
                 rc = CMP_SUCCESS;
-            }else if(result2[0] == 1500 && result1[0] == 1500 && result3[0] == 1500){
+            }else if(result2 == IF1_WF01.IF1_E_NOLIST && result1 == IF1_ET01.IF1_E_NOLIST && result3 == IF1_ES01.IF1_ES01_E_NOLIST){
                 rc = CMP_E_NO_LIST;
             }else{
                 rc = CMP_E_FAILURE;
             }
 
             // インスタンスの解放
-            exe1 = null;
-            exe2 = null;
-            exe3 = null;
+            et01 = null;
+            wf01 = null;
+            es01 = null;
             return rc;
         }
 
