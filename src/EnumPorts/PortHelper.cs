@@ -59,7 +59,6 @@ namespace EnumPorts
                 // The second call fills the buffer sized by the first; a zero result leaves pi1
                 // null, so callers get null rather than an empty array.
                 int iResult = EnumPorts(servername, 2, ptrPorts, cbNeeded, ref cbNeeded, ref cbReturned);
-                int iError = Marshal.GetLastWin32Error();
 
                 if (iResult != 0)
                 {
@@ -73,7 +72,6 @@ namespace EnumPorts
                         // one.
                         ptrTemp = (IntPtr)(ptrTemp.ToInt64() + Marshal.SizeOf(typeof(PORT_INFO_2)));
                     }
-                    ptrTemp = IntPtr.Zero;
                 }
 
                 return pi1;

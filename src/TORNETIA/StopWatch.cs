@@ -35,8 +35,7 @@ namespace TORNETIA
         {
             sw.Stop();
 
-            TimeSpan tsw = sw.Elapsed;
-            tslist.Add(tsw);
+            tslist.Add(sw.Elapsed);
 
             sw.Reset();
 

@@ -109,10 +109,8 @@ namespace TORNETIA
 
             foreach (string s in sFiles)
             {
-                XPrinterInfo xPrtInfo = new XPrinterInfo();
-                
                 // Null means the file could not be read and is skipped.
-                xPrtInfo = GetXmlInformation(s);
+                XPrinterInfo xPrtInfo = GetXmlInformation(s);
                 if (xPrtInfo != null)
                 {
                     // Only definitions with every key attribute present are kept. modelid must be

@@ -97,8 +97,7 @@ namespace RenroRia.ELNELORDump
 
         private void GetPrivateProfile()
         {
-            string fileName = CfgFileName;
-            if (!System.IO.File.Exists(fileName))
+            if (!System.IO.File.Exists(CfgFileName))
             {
                 return;
             }

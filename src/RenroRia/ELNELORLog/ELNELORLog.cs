@@ -63,11 +63,11 @@ namespace RenroRia.ELNELORLog
         /// Limit in bytes for one log file, where 0 turns trimming off. The default is 10 MiB,
         /// which is 10485760 bytes.
         /// </summary>
-        private long DeleteLogSize = (long)10 * 1024 * 1024;
+        private long DeleteLogSize = 10 * 1024 * 1024;
 
         private bool bOutNormal = false;
 
-        private bool bOutDtail = false;
+        private bool bOutDetail = false;
 
         private bool bOutError = false;
 
@@ -98,20 +98,20 @@ namespace RenroRia.ELNELORLog
                 case LOG_MODE_NORMAL:
                     bLogOn = true;
                     bOutNormal = true;
-                    bOutDtail = true;
+                    bOutDetail = true;
                     bOutError = true;
                     break;
                 case LOG_MODE_ERROR_ONLY:
                     bLogOn = true;
                     bOutNormal = false;
-                    bOutDtail = false;
+                    bOutDetail = false;
                     bOutError = true;
                     break;
                 case LOG_MODE_OFF:
                 default:
                     bLogOn = false;
                     bOutNormal = false;
-                    bOutDtail = false;
+                    bOutDetail = false;
                     bOutError = false;
                     return;
             }
@@ -136,7 +136,7 @@ namespace RenroRia.ELNELORLog
                 // written to the old path.
                 bLogOn = false;
                 bOutNormal = false;
-                bOutDtail = false;
+                bOutDetail = false;
                 bOutError = false;
             }
         }
@@ -176,7 +176,7 @@ namespace RenroRia.ELNELORLog
             }
             string strMessage = string.Format(MsgMethStr, strName);
             strMessage += ArgsToString(args);
-            if (this.bOutDtail)
+            if (this.bOutDetail)
             {
                 strMessage += "\r\n-----------------Parameter Detail----------------------";
                 if (!string.IsNullOrEmpty(dataDetail))
@@ -196,7 +196,7 @@ namespace RenroRia.ELNELORLog
             }
             string strMessage = string.Format(MsgMethStr, strName);
             strMessage += ArgsToString(ParamDetail);
-            if (this.bOutDtail)
+            if (this.bOutDetail)
             {
                 string strData = "";
                 if (data != null)
@@ -364,7 +364,7 @@ namespace RenroRia.ELNELORLog
             if (string.IsNullOrEmpty(strFormat)) strFormat = MsgStr;
             string strMessage = string.Format(strFormat, strName);
             strMessage += ArgsToString(args);
-            if (this.bOutDtail)
+            if (this.bOutDetail)
             {
                 strMessage += "\r\n-----------------Parameter Detail----------------------";
                 if (!string.IsNullOrEmpty(dataDetail))
@@ -385,7 +385,7 @@ namespace RenroRia.ELNELORLog
             if (string.IsNullOrEmpty(strFormat)) strFormat = MsgStr;
             string strMessage = string.Format(strFormat, strName);
             strMessage += ArgsToString(ParamDetail);
-            if (this.bOutDtail)
+            if (this.bOutDetail)
             {
                 string strData = "";
                 if (data != null)
@@ -437,7 +437,7 @@ namespace RenroRia.ELNELORLog
             if (string.IsNullOrEmpty(strFormat)) strFormat = MsgStr;
             string strMessage = string.Format(strFormat, strName);
             strMessage += ArgsToString(ParamDetail);
-            if (this.bOutDtail && datas != null)
+            if (this.bOutDetail && datas != null)
             {
                 strMessage += "\r\n-----------------Parameter Detail----------------------";
                 foreach (byte[] data in datas)
@@ -625,7 +625,7 @@ namespace RenroRia.ELNELORLog
                     fileInfo = new FileInfo(logFile);
                 }
 
-                long fileSize = (int)fileInfo.Length;
+                long fileSize = fileInfo.Length;
                 // UTF-16 uses two bytes per char, so a line of 52 chars including the CRLF counts
                 // as 104 bytes.
                 strOutSize = Encoding.Unicode.GetByteCount(strOut);
@@ -664,8 +664,7 @@ namespace RenroRia.ELNELORLog
 
         private void GetPrivateProfile()
         {
-            string fileName = CfgFileName;
-            if (!System.IO.File.Exists(fileName))
+            if (!System.IO.File.Exists(CfgFileName))
             {
                 return;
             }
@@ -718,7 +717,6 @@ namespace RenroRia.ELNELORLog
             string[] tempStr;
 
             tempStr = System.IO.File.ReadAllLines(path);
-            i = 0;
             while (derateSize < logSize - DeleteLogSize + DeleteLogSize / 10)
             {
                 // Each line counts its UTF-16 bytes plus 4 for the CRLF that ReadAllLines removed.

@@ -73,13 +73,13 @@ namespace TORNETIA.SearchPrinter{
                 switch(searchInfo.InterfaceType){
                     case IFTYPE_WF01:{  // IF1_WF01
                         // ＭＡＣアドレスを取得する。
-                        string macAddress = TORNETIA.SearchPrinter.IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
+                        string macAddress = IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
                         // An empty MAC address ends the call with CMP_E_ILLEGAL, as in
                         // GetIpSettingsInfo, since no login can be sent.
                         if(macAddress.Length == 0){
                             return CMP_E_ILLEGAL;
                         }
-                        TORNETIA.SearchPrinter.IF1_WF01 s = new TORNETIA.SearchPrinter.IF1_WF01();
+                        IF1_WF01 s = new IF1_WF01();
                         rc = s.Login(searchInfo.LocalIPAddress, macAddress, searchInfo.UniqueName, userName, password);
                     }break;
                 }
@@ -102,13 +102,13 @@ namespace TORNETIA.SearchPrinter{
                 switch(searchInfo.InterfaceType){
                     case IFTYPE_WF01:{  // IF1_WF01
                         // ＭＡＣアドレスを取得する。
-                        string macAddress = TORNETIA.SearchPrinter.IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
+                        string macAddress = IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
                         // As in Login, an unresolved MAC address returns CMP_E_ILLEGAL without a
                         // logout.
                         if(macAddress.Length == 0){
                             return CMP_E_ILLEGAL;
                         }
-                        TORNETIA.SearchPrinter.IF1_WF01 s = new TORNETIA.SearchPrinter.IF1_WF01();
+                        IF1_WF01 s = new IF1_WF01();
                         rc = s.Logout(searchInfo.LocalIPAddress, macAddress, searchInfo.UniqueName);
                     }break;
                 }
@@ -152,7 +152,7 @@ namespace TORNETIA.SearchPrinter{
                     case IFTYPE_WF01:{      // IF1_WF01
                         IF1_WF01    setting = new IF1_WF01();
                         // ＭＡＣアドレスを取得する。
-                        string macAddress = TORNETIA.SearchPrinter.IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
+                        string macAddress = IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
                         // Returns the defaults with status still CMP_E_ILLEGAL, since the MAC
                         // could not be resolved.
                         if(macAddress.Length == 0){
@@ -197,7 +197,7 @@ namespace TORNETIA.SearchPrinter{
             lock(lockObject){
                 int     rc  = CMP_E_ILLEGAL;
                 // Only DHCP_ENABLE turns DHCP on; DHCP_UNSUPPORTED is sent as off.
-                bool    dhcp= ipSettingsInfo.DHCPSupport==IpSettingsInfo.DHCP_ENABLE?true:false;
+                bool    dhcp= ipSettingsInfo.DHCPSupport==IpSettingsInfo.DHCP_ENABLE;
 
                 // The gateway is rewritten before sending, so its network bits always come from
                 // the new IP and mask.
@@ -220,7 +220,7 @@ namespace TORNETIA.SearchPrinter{
                     case IFTYPE_WF01:{  // IF1_WF01
                         IF1_WF01    setting = new IF1_WF01();
                         // ＭＡＣアドレスを取得する。
-                        string macAddress = TORNETIA.SearchPrinter.IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
+                        string macAddress = IF1_WF01.GetPhysicalAddress(searchInfo.LocalIPAddress);
                         if(macAddress.Length == 0){
                             return rc;
                         }
@@ -546,7 +546,7 @@ namespace TORNETIA.SearchPrinter{
                 }
                 // The mask keeps the result to 32 bits, since ~ on a long sets the upper 32 bits
                 // as well.
-                long host = (~mask) & (long)0xFFFFFFFF; // ホストアドレスのビットマスク
+                long host = (~mask) & 0xFFFFFFFF; // ホストアドレスのビットマスク
                 long num = (ip & host);
                 if(num == 0 || num == host){
                     return false;
