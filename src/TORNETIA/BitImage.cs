@@ -89,7 +89,7 @@ namespace TORNETIA
             {
                 // Byte offset within the current row; idx jumps a full padded stride per row, so
                 // padding bytes stay zero.
-                int cnt85 = 0;
+                int rowByte = 0;
                 for (int x = 0; x < w; x++)
                 {
                     byte p8 = buffer8[s_idx + x];
@@ -99,12 +99,12 @@ namespace TORNETIA
                     {
                         // The even pixel's high nibble is assigned, not OR'ed, which also clears
                         // the byte before the odd pixel fills the low nibble.
-                        img4bpp[idx + cnt85] = (byte)p8;
+                        img4bpp[idx + rowByte] = p8;
                     }
                     else
                     {
-                        img4bpp[idx + cnt85] |= (byte)(p8 >> 4);
-                        cnt85++;
+                        img4bpp[idx + rowByte] |= (byte)(p8 >> 4);
+                        rowByte++;
                     }
                 }
 
@@ -126,7 +126,7 @@ namespace TORNETIA
         {
             // Each entry clears one bit, most significant first, so pixel xx of a group of eight
             // lands in bit 7 - xx.
-            byte[] table128 = new byte[] { 0x7F, 0xBF, 0xDF, 0xEF, 0xF7, 0xFB, 0xFD, 0xFE };
+            byte[] bitMask = new byte[] { 0x7F, 0xBF, 0xDF, 0xEF, 0xF7, 0xFB, 0xFD, 0xFE };
 
             int w = bitmap8bpp.Width;
             int h = bitmap8bpp.Height;
@@ -164,7 +164,7 @@ namespace TORNETIA
                         // leaving padding bits set.
                         if (((x + xx) < w) && (buffer8[idx8 + x + xx] <= thr))
                         {
-                            d &= table128[xx];
+                            d &= bitMask[xx];
                         }
                     }
                     if (typeWindows == false)
@@ -249,33 +249,33 @@ namespace TORNETIA
                 return;
 
             SaveFileDialog sfd = new SaveFileDialog();
-            sfd .DefaultExt = ("bmp");
-            sfd .RestoreDirectory = (true);
+            sfd.DefaultExt = "bmp";
+            sfd.RestoreDirectory = true;
             if (pixelFormat == PixelFormat.Format4bppIndexed)
             {
-                sfd .Filter = ("4-bit Gray Bitmap (*.bmp)|*.bmp");
+                sfd.Filter = "4-bit Gray Bitmap (*.bmp)|*.bmp";
                 // The input is expected to be 8bpp indexed, since the conversion locks it in that
                 // format.
                 bitmap = ConvertBitmap8bppToBitmap4bpp(bitmap);
             }
             else
             {
-                sfd .Filter = ("1-bit Monochrome Bitmap (*.bmp)|*.bmp");
+                sfd.Filter = "1-bit Monochrome Bitmap (*.bmp)|*.bmp";
                 bitmap = BitImage.ConvertBitmap8bppToBitmap1bpp(bitmap);
             }
 
             // The dialog and the converted bitmap are released even when the save throws.
             try
             {
-                if (DialogResult.OK == sfd .ShowDialog())
+                if (DialogResult.OK == sfd.ShowDialog())
                 {
-                    string path = sfd .FileName;
+                    string path = sfd.FileName;
                     bitmap.Save(path, ImageFormat.Bmp);
                 }
             }
             finally
             {
-                sfd .Dispose();
+                sfd.Dispose();
                 bitmap.Dispose();
             }
         }

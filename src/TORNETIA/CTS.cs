@@ -506,7 +506,7 @@ namespace TORNETIA
         // 印刷の次処理に移行できるようになるまで待つ関数
         public bool WaitPrinterReady(PrinterControl Comm)
         {
-            bool GetSatus = false;
+            bool GotStatus = false;
             byte status;
 
             int RetryCount = 0;
@@ -520,8 +520,8 @@ namespace TORNETIA
                 {
                     Thread.Sleep(100);
                 }
-                GetSatus = this.GetRealtimeStatus(Comm, out status);
-            } while (GetSatus == false);
+                GotStatus = this.GetRealtimeStatus(Comm, out status);
+            } while (GotStatus == false);
 
             return true;
         }

@@ -46,8 +46,6 @@ namespace TORNETIA
         {
             if (bitmap == null) return bitmap;
 
-            int startTime = Environment.TickCount;
-
             // The tiled tone bitmaps are cached and rebuilt only when the input size changes, so
             // repeated calls on same-sized frames skip the tiling. The old tiles and the fetched
             // patterns are released.
@@ -541,10 +539,10 @@ namespace TORNETIA
         Bitmap OverlayBitmap4(Bitmap bitmap1, Bitmap bitmap2, Bitmap screentone1, Bitmap screentone2)
         {
             Bitmap resultBitmap;
-            Bitmap bitmap2_2 = new Bitmap(bitmap2);
+            Bitmap bitmap2Transparent = new Bitmap(bitmap2);
             // This copy has mid gray (128) made transparent, so screentone1 shows there when it is
             // drawn on top.
-            bitmap2_2.MakeTransparent(Color.FromArgb(128, 128, 128));
+            bitmap2Transparent.MakeTransparent(Color.FromArgb(128, 128, 128));
             ColorMap[] remapTable = new ColorMap[] { new ColorMap(), new ColorMap() };
             remapTable[0].OldColor = Color.FromArgb(128, 128, 128);
             remapTable[0].NewColor = Color.White;
@@ -559,7 +557,7 @@ namespace TORNETIA
                 // bitmap2 is black.
                 gphDest.DrawImage(bitmap2, new Rectangle(0, 0, bitmap2.Width, bitmap2.Height), 0, 0, bitmap2.Width, bitmap2.Height, GraphicsUnit.Pixel, attr);
                 gphDest.DrawImage(screentone1, 0, 0);
-                gphDest.DrawImage(bitmap2_2, 0, 0);
+                gphDest.DrawImage(bitmap2Transparent, 0, 0);
                 gphDest.DrawImage(bitmap1, 0, 0);
             }
 

@@ -72,9 +72,9 @@ namespace TORNETIA
             Header.YPixel = PrintCommand_YPixel;
 
             // Exec convert
-            int imaggeSize = (width + 1) / 2 * height;
+            int imageSize = (width + 1) / 2 * height;
             // Adds 14 to the image bytes, so the 2040-byte example yields Size 2054.
-            int argSize = 14 + imaggeSize;
+            int argSize = 14 + imageSize;
 
             Header.Size = (uint)argSize;
             Header.XPixel = (uint)width;
